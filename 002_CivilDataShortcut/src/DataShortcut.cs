@@ -436,6 +436,8 @@ namespace CivilDataShortcut
             cloneDS.Filename = Filename;
             cloneDS.Guid = Guid;
             cloneDS.Name = Name;
+            cloneDS.UseToMatch = UseToMatch;
+            cloneDS.AeccType = AeccType;
             cloneDS.ModelId = ModelId;
             cloneDS.XmlFilename = XmlFilename;
             cloneDS.ParentAlignmentShortcutName = ParentAlignmentShortcutName;

@@ -758,7 +758,7 @@ namespace CivilDataShortcut
             string sNewInitialFileName;
             foreach (string sPath in sSearchPathes)
             {
-                sNewInitialFileName = sPath + "\\" + sFileName;
+                sNewInitialFileName = sPath + Path.DirectorySeparatorChar + sFileName;
                 if (File.Exists(sNewInitialFileName)) return sNewInitialFileName;
             }
 
@@ -1053,7 +1053,7 @@ namespace CivilDataShortcut
                 Folder = Folder.Replace(WorkingDirectory.Folder, newWorkingDirectory.Folder),
                 Description = Description
             };
-            var oldName = result.Folder.Replace(newWorkingDirectory.Folder, "").Replace(@"\","");
+            var oldName = result.Folder.Replace(newWorkingDirectory.Folder, "").Replace(@"\","").Replace("/","");
             if (oldName != result.Name)
                 result.Folder = result.Folder.Replace(oldName, result.Name);
             foreach (DataShortcut ds in DataShortcuts.Values)
@@ -1077,7 +1077,7 @@ namespace CivilDataShortcut
 
         public static string GeneratePrefixedName(string pathName, string prefix)
         {
-            return Path.GetDirectoryName(pathName) + @"\" + prefix + Path.GetFileName(pathName);
+            return Path.GetDirectoryName(pathName) + Path.DirectorySeparatorChar + prefix + Path.GetFileName(pathName);
         }
 
         public bool UpdateAllDataShortcutDWGs()
