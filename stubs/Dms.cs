@@ -26,7 +26,12 @@ public class DmsConnection
 
     public string Root { get; private set; }
 
-    public string ImportDocument(string dmsFolder, string file, bool a, bool b, bool c)
+    /// <summary>
+    /// Copies the file into the DMS folder (one already in place is only registered) and locks
+    /// it; "" when the file is missing. The three flags are the DMS's import options, which the
+    /// stand-in does not have.
+    /// </summary>
+    public string ImportDocument(string dmsFolder, string file, bool option1, bool option2, bool option3)
     {
         if (!File.Exists(file)) return "";
         string folder = Path.Combine(Root, dmsFolder);
@@ -44,9 +49,10 @@ public class DmsConnection
         return odmaid;
     }
 
-    public string ImportDocument(string file, bool a)
+    /// <summary>Where a person would pick the folder: the folder of the last import.</summary>
+    public string ImportDocument(string file, bool option1)
     {
-        return ImportDocument(_lastFolder, file, a, false, false);
+        return ImportDocument(_lastFolder, file, option1, false, false);
     }
 
     public string GetFilePathByOdmaid(string odmaid)
