@@ -1,5 +1,4 @@
 using System.Diagnostics;
-using System.IO;
 using System.Text.RegularExpressions;
 
 namespace CivilDataShortcut
@@ -27,11 +26,8 @@ namespace CivilDataShortcut
         /// </summary>
         public static bool LooksLikeDmsPath(string path)
         {
-            if (string.IsNullOrEmpty(path)) return false;
-            string folder = Path.GetDirectoryName(path);
-            if (string.IsNullOrEmpty(folder)) return false;
-            if (Path.GetFileName(folder).ToLower().StartsWith("ver")) folder = Path.GetDirectoryName(folder);
-            return Regex.IsMatch(Path.GetFileName(folder ?? ""), @"^d\d+$", RegexOptions.IgnoreCase);
+            string dmsName = DataShortcutProject.GetFileNameWithDMSFolder(path);
+            return Regex.IsMatch(dmsName, @"^[\\/]d\d+[\\/]", RegexOptions.IgnoreCase);
         }
     }
 }
