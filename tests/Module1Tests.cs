@@ -179,9 +179,9 @@ public unsafe class Module1Tests
         Module1.EnterAutoLock((AcadCore.CAutoLock*)&lockSlot, Module1.GetCriticalSectionPointer((AcadCore.CAutoCriticalSection*)section));
         Assert.Equal((long)section, lockSlot);
         long address = (long)section;
-        Assert.False(System.Threading.Tasks.Task.Run(() => TryEnter(address)).Result);
+        Assert.False(TryEnter(address));
         Module1.ReleaseAutoLock((AcadCore.CAutoLock*)&lockSlot);
-        Assert.True(System.Threading.Tasks.Task.Run(() => TryEnter(address)).Result);
+        Assert.True(TryEnter(address));
         Marshal.FreeHGlobal((IntPtr)section);
     }
 
