@@ -14,7 +14,7 @@ internal static class Program
 {
     private static int Main(string[] args)
     {
-        if (args.Length != 1 || !Directory.Exists(args[0]))
+        if (args.Length != 1 || !File.Exists(Path.Combine(args[0], "_Shortcuts", "ShortcutsHistory.xml")))
         {
             Console.Error.WriteLine("usage: Example <data shortcut project folder>");
             return 1;

@@ -318,14 +318,17 @@ internal partial class Module1
         return (uint)Marshal.GetLastWin32Error();
     }
 
+    /// <summary>The task allocator on the process heap: any uint size, null where it can't be had.</summary>
     internal static IntPtr CoTaskMemAlloc(uint size)
     {
-        return Marshal.AllocCoTaskMem((int)size);
+        try { return Marshal.AllocHGlobal((IntPtr)(long)size); }
+        catch (OutOfMemoryException) { return IntPtr.Zero; }
     }
 
     internal unsafe static IntPtr CoTaskMemRealloc(void* memory, uint size)
     {
-        return Marshal.ReAllocCoTaskMem((IntPtr)memory, (int)size);
+        try { return Marshal.ReAllocHGlobal((IntPtr)memory, (IntPtr)(long)size); }
+        catch (OutOfMemoryException) { return IntPtr.Zero; }
     }
 
     internal unsafe static void EnterCriticalSection(_RTL_CRITICAL_SECTION* section)
@@ -345,6 +348,7 @@ internal partial class Module1
 
     internal unsafe static int VariantClear(tagVARIANT* variant)
     {
+        if (*(ushort*)variant == 8) Marshal.FreeBSTR(*(IntPtr*)((byte*)variant + 8));
         *variant = default(tagVARIANT);
         return 0;
     }

@@ -129,7 +129,7 @@ public unsafe class Module1Tests
         Assert.Equal(-2147467263, Module1.NotImplementedRegObject(null, null, null));
         Assert.Equal(1u, Module1.GetRegObjectOne(null));
 
-        long* variant = stackalloc long[] { 8, 99, 7 };
+        long* variant = stackalloc long[] { 8, (long)Marshal.StringToBSTR("text"), 7 };
         Module1.ClearComVariant((AtlLib.CComVariant*)variant);
         Assert.Equal(0L, variant[0] | variant[1] | variant[2]);
         long bstr = 5;
@@ -155,8 +155,11 @@ public unsafe class Module1Tests
         Assert.True(memory != null);
         Assert.True(Module1.ReallocateTaskMemory(memory, 65536, 65536) == null);
         memory = Module1.ReallocateTaskMemory(memory, 8, 8);
-        Marshal.FreeCoTaskMem((IntPtr)memory);
+        Assert.True((memory = Module1.ReallocateTaskMemory(memory, 65537, 65535)) != null);
+        Marshal.FreeHGlobal((IntPtr)memory);
         Assert.True(Module1.AllocateTaskMemory(65536, 65536) == null);
+        Assert.True((memory = Module1.AllocateTaskMemory(65535, 65537)) != null);
+        Marshal.FreeHGlobal((IntPtr)memory);
 
         Assert.Equal(12UL, Module1.MultiplyWithOverflowCheck(3, 4));
         Assert.Equal(0UL, Module1.MultiplyWithOverflowCheck(0, ulong.MaxValue));
