@@ -319,10 +319,9 @@ internal partial class Module1
     }
 
     /// <summary>The task allocator on the process heap: any uint size, null where it can't be had.</summary>
-    internal static IntPtr CoTaskMemAlloc(uint size)
+    internal unsafe static IntPtr CoTaskMemAlloc(uint size)
     {
-        try { return Marshal.AllocHGlobal((IntPtr)(long)size); }
-        catch (OutOfMemoryException) { return IntPtr.Zero; }
+        return (IntPtr)malloc(size);
     }
 
     internal unsafe static IntPtr CoTaskMemRealloc(void* memory, uint size)
