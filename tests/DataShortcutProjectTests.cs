@@ -20,6 +20,9 @@ public class DataShortcutProjectTests
     {
         string root = Sample.Prepare();
         string package = PackSample(root);
+        // The old folder can't be moved aside, so the package is unpacked over longer files.
+        File.WriteAllText(Path.Combine(root, "Road" + DataShortcutProject.DirectoryRemaned_Prefix), "");
+        File.AppendAllText(Path.Combine(root, "Road", "_Shortcuts", "ShortcutsHistory.xml"), "<History/>");
         File.Delete(Path.Combine(root, "Road", "ShortcutsFolders.xml"));
         using (var zip = Package.Open(package, FileMode.Open))
         {
@@ -169,6 +172,20 @@ public class DataShortcutProjectTests
         var reopened = DataShortcutProject.OpenByDMSPRJ(WDManager.Dms.GetFilePathByOdmaid(project.ODMAID));
         Assert.Equal(UseToMatch.HandleOnly, reopened.Shortcut("Ground").UseToMatch);
         Assert.Equal("AeccDbSurfaceTin", reopened.Shortcut("Ground").AeccType);
+
+        // The DMS gives a drawing, in a folder named like it, a new name; its satellite follows.
+        root = Sample.Prepare();
+        string site = Path.Combine(root, "Ground");
+        Directory.CreateDirectory(site);
+        File.Copy(Path.Combine(root, "Drawings", "Ground.dwg"), Path.Combine(site, "Ground.dwg"));
+        File.Copy(Path.Combine(root, "Drawings", "Ground_1.grs"), Path.Combine(site, "Ground_1.grs"));
+        Directory.CreateDirectory(Path.Combine(root, "dms", "d1"));
+        File.WriteAllText(Path.Combine(root, "dms", "d1", "ground.dwg"), "");
+        WDManager.Dms.ImportDocument("d1", Path.Combine(root, "dms", "d1", "ground.dwg"), true, true, true);
+        var local = Sample.Local(root);
+        local.Shortcut("Ground").Filename = Path.Combine(site, "Ground.dwg");
+        Assert.NotNull(Sample.Imported(root, local));
+        Assert.True(File.Exists(Path.Combine(root, "dms", "d1", "ground_1.grs")));
     }
 
     [Fact]

@@ -48,8 +48,7 @@ public class DataShortcutTests
         ground.Save();
         var reloaded = new DataShortcut(DataShortcutType.Surfaces, null);
         reloaded.Load(ground.XmlFilename);
-        // A single flag is written and the other kept as loaded, so both now read "0".
-        Assert.Equal(UseToMatch.HandleOnly, reloaded.UseToMatch);
+        Assert.Equal(UseToMatch.NameOnly, reloaded.UseToMatch);
     }
 
     [Fact]

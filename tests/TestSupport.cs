@@ -36,13 +36,13 @@ internal static class Sample
         return DataShortcutProject.CreateLocalFromFolder(Path.Combine(root, "Road"), new WorkingDirectory(root));
     }
 
-    /// <summary>The sample imported into the DMS folder d9, its question answered Yes.</summary>
-    internal static DataShortcutProject Imported(string root)
+    /// <summary>The sample, or local, imported into the DMS folder d9, its question answered Yes.</summary>
+    internal static DataShortcutProject Imported(string root, DataShortcutProject local = null)
     {
         var wd = new WorkingDirectory(Path.Combine(root, "dms", "d9")) { DmsFolder = "d9" };
         Directory.CreateDirectory(wd.Folder);
         Dialogs.Answer("Yes");
-        return Local(root).ImportProject(wd);
+        return (local ?? Local(root)).ImportProject(wd);
     }
 
     internal static DataShortcut Shortcut(this DataShortcutProject project, string name)

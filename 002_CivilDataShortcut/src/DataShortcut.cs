@@ -182,18 +182,20 @@ namespace CivilDataShortcut
 
                 if (UseToMatch.HandleOrName == UseToMatch)
                 {
-                    // "-1" on both flags means match by handle or name; the single-flag cases
-                    // leave the other flag as loaded.
+                    // "-1" on both flags means match by handle or name; "0" on one flag turns that
+                    // match off.
                     criteriaNode.Attributes["useName"].Value = "-1";
                     criteriaNode.Attributes["useHandle"].Value = "-1";
                 }
                 else if (UseToMatch.HandleOnly == UseToMatch)
                 {
                     criteriaNode.Attributes["useName"].Value = "0";
+                    criteriaNode.Attributes["useHandle"].Value = "-1";
                 }
                 else if (UseToMatch.NameOnly == UseToMatch)
                 {
                     criteriaNode.Attributes["useHandle"].Value = "0";
+                    criteriaNode.Attributes["useName"].Value = "-1";
                 }
 
                 criteriaNode.Attributes["name"].Value = Name;

@@ -385,7 +385,7 @@ namespace CivilDataShortcut
                     }
                     Directory.CreateDirectory(Path.GetDirectoryName(fileName));
                     using (Stream input = part.GetStream(FileMode.Open, FileAccess.Read))
-                    using (Stream output = File.OpenWrite(fileName))
+                    using (Stream output = File.Create(fileName))
                     {
                         byte[] buffer = new byte[BUFFER_SIZE];
                         int count;
@@ -866,13 +866,13 @@ namespace CivilDataShortcut
                                     // contain the old base name is skipped.
                                     if (sFileNameWOExt != newBuildFileName)
                                     {
-                                        int ind = grsFile.IndexOf(sFileNameWOExt, StringComparison.CurrentCultureIgnoreCase);
+                                        int ind = Path.GetFileName(grsFile).IndexOf(sFileNameWOExt, StringComparison.CurrentCultureIgnoreCase);
                                         if (ind == -1)
                                         {
                                             WDManager.WriteError("Could not identify GRS/MMS reference.");
                                             continue;
                                         }
-                                        string tempFileName = Path.GetTempPath() + newBuildFileName + grsFile.Substring(ind + sFileNameWOExt.Length);
+                                        string tempFileName = Path.GetTempPath() + newBuildFileName + Path.GetFileName(grsFile).Substring(ind + sFileNameWOExt.Length);
                                         File.Copy(grsFile, tempFileName, true);
                                         grsFile1 = tempFileName;
                                     }
