@@ -317,10 +317,10 @@ namespace CivilDataShortcut
                 return ParentAlignmentShortcutName.Substring(0, pos);
             }
             // Replaces every occurrence of the current path text, not just the prefix; empty
-            // values are ignored.
+            // values, and a shortcut with no parent path, are ignored.
             set
             {
-                if (string.IsNullOrEmpty(value))
+                if (string.IsNullOrEmpty(value) || string.IsNullOrEmpty(ParentAlignmentPath))
                 {
                     return;
                 }
@@ -359,10 +359,11 @@ namespace CivilDataShortcut
 
                 return ParentAlignmentShortcutName.Substring(pos + 1);
             }
-            // Swaps only the text after the last colon, e.g. "a:b:old" with "new" gives "a:b:new".
+            // Swaps only the text after the last colon, e.g. "a:b:old" with "new" gives "a:b:new";
+            // ignored when there is no parent shortcut name.
             set
             {
-                if (string.IsNullOrEmpty(value))
+                if (string.IsNullOrEmpty(value) || ParentAlignmentShortcutName == null)
                 {
                     return;
                 }
@@ -411,7 +412,7 @@ namespace CivilDataShortcut
         /// </summary>
         internal bool ExportRelatedDocument()
         {
-            SaveFileDialog sfd = new SaveFileDialog();
+            using SaveFileDialog sfd = new SaveFileDialog();
             sfd.FileName = Filename;
             if (sfd.ShowDialog() != DialogResult.OK)
             {

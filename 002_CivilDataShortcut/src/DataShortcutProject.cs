@@ -402,7 +402,7 @@ namespace CivilDataShortcut
                 if (!File.Exists(FoldersInformationPath) || new FileInfo(FoldersInformationPath).Length == 0)
                 {
                     if (new FileInfo(savedRenamedFoldersXmlFile).Length > 0)
-                        File.Copy(savedRenamedFoldersXmlFile, FoldersInformationPath);
+                        File.Copy(savedRenamedFoldersXmlFile, FoldersInformationPath, true);
                 }
                 File.Delete(savedRenamedFoldersXmlFile);
             }
@@ -815,8 +815,8 @@ namespace CivilDataShortcut
             Dictionary<string, string> changedFileNames = new Dictionary<string, string>();
             string dmsLocation = "";
             // Several shortcuts can share one drawing. The first one imports it and the rest reuse
-            // the new path and ODMAID from changedFileNames. Drawings the user could not locate go
-            // into ignoredDSFileNames so the user is not asked again.
+            // the new path and ODMAID from changedFileNames. Drawings the user could not locate, or
+            // that the DMS did not take, go into ignoredDSFileNames so the user is not asked again.
             foreach (DataShortcut ds in newProject.DataShortcuts.Values)
             {
                 if (changedFileNames.ContainsKey(ds.Filename))
@@ -885,7 +885,9 @@ namespace CivilDataShortcut
                                                 == DialogResult.Yes)
                                 dmsLocation = WDManager.Dms.GetDmsLocationByFolderPath(ds.Filename, out dmsFileName);
                         }
-                        if (!newProject.ImportedDocumentsMap.ContainsKey(ds.Filename))
+                        if (ds.ReferenceODMAID == "")
+                            ignoredDSFileNames.Add(ds.Filename);
+                        else if (!newProject.ImportedDocumentsMap.ContainsKey(ds.Filename))
                             newProject.ImportedDocumentsMap.Add(ds.Filename, ds.ReferenceODMAID);
                     }
                     else
