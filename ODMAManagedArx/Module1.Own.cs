@@ -33,9 +33,9 @@ namespace a
 internal partial class Module1
 {
     /// <summary>Set by SetDstReopening while a sheet set is being reopened.</summary>
-    internal static bool erm;
+    internal static bool IsDstReopening;
 
-    /// <summary>The sheet set manager dialog's window, kept by heq.</summary>
+    /// <summary>The sheet set manager dialog's window, kept by SetSheetSetManagerWindow.</summary>
     internal static IntPtr SheetSetManagerWindow;
 
     // The module-level native lists that the exit-time destructors tidy.
@@ -43,52 +43,52 @@ internal partial class Module1
     internal static StdLibrary.NativeBlock24Slot03 FontDescriptionList;
     internal static StdLibrary.NativeBlock24Slot14 EntryList;
 
-    internal unsafe static void gmo()
+    internal unsafe static void TidyFontStyleList()
     {
-        fixed (StdLibrary.NativeBlock24Slot04* list = &FontStyleList) Module1.gmd(list);
+        fixed (StdLibrary.NativeBlock24Slot04* list = &FontStyleList) Module1.Tidy(list);
     }
 
-    internal unsafe static void gmq()
+    internal unsafe static void TidyFontDescriptionList()
     {
-        fixed (StdLibrary.NativeBlock24Slot03* list = &FontDescriptionList) Module1.gmf(list);
+        fixed (StdLibrary.NativeBlock24Slot03* list = &FontDescriptionList) Module1.Tidy(list);
     }
 
-    internal unsafe static void hhw()
+    internal unsafe static void TidyEntryList()
     {
-        fixed (StdLibrary.NativeBlock24Slot14* list = &EntryList) Module1.hhq(list);
+        fixed (StdLibrary.NativeBlock24Slot14* list = &EntryList) Module1.Tidy(list);
     }
 
-    internal static bool hab()
+    internal static bool HasSheetSetMgr()
     {
         return SheetSetMgr.Instance != null;
     }
 
-    internal unsafe static void heq(HWND__* hWnd)
+    internal unsafe static void SetSheetSetManagerWindow(HWND__* hWnd)
     {
         SheetSetManagerWindow = (IntPtr)hWnd;
     }
 
-    internal unsafe static int hvk(DDEServerEventsListener* pThis, _GUID* iid, void** ppvObject)
+    internal unsafe static int QueryInterface(DDEServerEventsListener* pThis, _GUID* iid, void** ppvObject)
     {
         return QueryModuleObject(pThis, iid, ppvObject);
     }
 
-    internal unsafe static int hwg(PreviewProvider* pThis, _GUID* iid, void** ppvObject)
+    internal unsafe static int QueryInterface(PreviewProvider* pThis, _GUID* iid, void** ppvObject)
     {
         return QueryModuleObject(pThis, iid, ppvObject);
     }
 
-    internal unsafe static int hwe(CmdActivate* pThis, _GUID* iid, void** ppvObject)
+    internal unsafe static int QueryInterface(CmdActivate* pThis, _GUID* iid, void** ppvObject)
     {
         return QueryModuleObject(pThis, iid, ppvObject);
     }
 
-    internal unsafe static int hwb(SfmCommandHandler* pThis, _GUID* iid, void** ppvObject)
+    internal unsafe static int QueryInterface(SfmCommandHandler* pThis, _GUID* iid, void** ppvObject)
     {
         return QueryModuleObject(pThis, iid, ppvObject);
     }
 
-    internal unsafe static int hvz(CmdActivateReference* pThis, _GUID* iid, void** ppvObject)
+    internal unsafe static int QueryInterface(CmdActivateReference* pThis, _GUID* iid, void** ppvObject)
     {
         return QueryModuleObject(pThis, iid, ppvObject);
     }

@@ -10,10 +10,11 @@ internal partial class Module1
 {
     internal unsafe static docReload_stc *CopyRangeToDest(docReload_stc *_First, docReload_stc *_Last, docReload_stc *_Dest, StdLibrary.QyIterator *_Al)
     {
-        // These default locals are never read. They only select which overload of gee is called.
+        // These default locals are never read. They only select which overload of CopyRange is
+        // called.
         StdLibrary._Any_tag tag;
         StdLibrary._General_ptr_iterator_tag category;
-        return Module1.gee(_First, _Last, _Dest, _Al, category, tag);
+        return Module1.CopyRange(_First, _Last, _Dest, _Al, category, tag);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -100,7 +101,7 @@ internal partial class Module1
 
     internal unsafe static void ResetFmIterator(StdLibrary.NativeBlock24Slot05 *h)
     {
-        Module1.gfe(h);
+        Module1.Tidy(h);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -127,14 +128,14 @@ internal partial class Module1
 
     internal unsafe static void FreeRkBuffer48(StdLibrary.RkBuffer *h)
     {
-        // The stored pointer is handed to fhp with count 1 and size 48. The size must match how
-        // the block was obtained.
-        Module1.fhp(*(long *)h, 1uL, 48uL);
+        // The stored pointer is handed to Deallocate with count 1 and size 48. The size must match
+        // how the block was obtained.
+        Module1.Deallocate(*(long *)h, 1uL, 48uL);
     }
 
     internal unsafe static EbState *ClearEbState(EbState *h)
     {
-        Module1.fqf(h, 0);
+        Module1.SetState(h, 0);
         return h;
     }
 
@@ -195,7 +196,7 @@ internal partial class Module1
 
     internal unsafe static void FreeIhBuffer72(StdLibrary.IhBuffer *h)
     {
-        Module1.fhp(*(long *)h, 1uL, 72uL);
+        Module1.Deallocate(*(long *)h, 1uL, 72uL);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -212,7 +213,7 @@ internal partial class Module1
 
     internal unsafe static void FreeIgBuffer40(StdLibrary.IgBuffer *h)
     {
-        Module1.fhp(*(long *)h, 1uL, 40uL);
+        Module1.Deallocate(*(long *)h, 1uL, 40uL);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -229,20 +230,20 @@ internal partial class Module1
 
     internal unsafe static void ResetFuIterator(StdLibrary.NativeBlock24Slot15 *h)
     {
-        Module1.gkf(h);
+        Module1.Tidy(h);
     }
 
     internal unsafe static void ResetRqIterator(AcadCore.RqIterator *h)
     {
-        Module1.gkp(h);
+        Module1.FreeSlot(h);
     }
 
     internal unsafe static StdLibrary.NativeBlock16Slot11 *ConstructJdFromValue(StdLibrary.FrIterator *h, StdLibrary.NativeBlock16Slot11 *p, StdLibrary.WValue *_Val)
     {
         StdLibrary.NilTag nil;
-        // The NilTag local is unused apart from choosing the gku overload. The false flag is
-        // passed as given.
-        Module1.gku(h, p, false, _Val, nil);
+        // The NilTag local is unused apart from choosing the ConstructNode overload. The false flag
+        // is passed as given.
+        Module1.ConstructNode(h, p, false, _Val, nil);
         return p;
     }
 
@@ -285,12 +286,12 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreWValuesNotEqual(StdLibrary.WValue *_Left, StdLibrary.WValue *_Right)
     {
-        return Module1.fqa(_Left, _Right) == 0;
+        return Module1.IsEqual(_Left, _Right) == 0;
     }
 
     internal unsafe static ErrorStatus OpenTextStyleTable(AcDbDatabase *h, AcDbTextStyleTable **pTable, OpenMode mode)
     {
-        return Module1.hqe(h, pTable, mode);
+        return Module1.GetTextStyleTable(h, pTable, mode);
     }
 
     internal unsafe static char *TokenizeString(char *_String, char *_Delimiter)
@@ -302,24 +303,24 @@ internal partial class Module1
 
     internal unsafe static void ResetEvIterator(StdLibrary.NativeBlock24Slot04 *h)
     {
-        Module1.gmd(h);
+        Module1.Tidy(h);
     }
 
     internal unsafe static void ResetEuIterator(StdLibrary.NativeBlock24Slot03 *h)
     {
-        Module1.gmf(h);
+        Module1.Tidy(h);
     }
 
     internal unsafe static void RegisterExitHandlerOne()
     {
         // Handlers registered through the exit-time list run at shutdown in reverse order of
         // registration.
-        Module1._atexit_m((delegate*<void>)(&Module1.gmo));
+        Module1._atexit_m((delegate*<void>)(&Module1.TidyFontStyleList));
     }
 
     internal unsafe static void RegisterExitHandlerTwo()
     {
-        Module1._atexit_m((delegate*<void>)(&Module1.gmq));
+        Module1._atexit_m((delegate*<void>)(&Module1.TidyFontDescriptionList));
     }
 
     internal unsafe static AtlLib.RyPointer *ReadRxPointer(AtlLib.RxConnectionPoints *h)
@@ -345,7 +346,7 @@ internal partial class Module1
 
     internal unsafe static int QueryDdeServerEvents(AtlLib.RzDdeEvents *h, _GUID *iid, void **ppvObject)
     {
-        return Module1.hvk((DDEServerEventsListener*)h, iid, ppvObject);
+        return Module1.QueryInterface((DDEServerEventsListener*)h, iid, ppvObject);
     }
 
     internal unsafe static IConnectionPoint *ReadGjConnectionPoint(AtlLib.GjConnectionPoint *h)
@@ -360,7 +361,7 @@ internal partial class Module1
 
     internal unsafe static void FreeHfBuffer40(StdLibrary.HfBuffer *h)
     {
-        Module1.fhp(*(long *)h, 1uL, 40uL);
+        Module1.Deallocate(*(long *)h, 1uL, 40uL);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -431,7 +432,7 @@ internal partial class Module1
 
     internal unsafe static int ForwardInterfaceQuery(void *pThis, AtlLib._ATL_INTMAP_ENTRY *pEntries, _GUID *iid, void **ppvObject)
     {
-        return Module1.gpq(pThis, pEntries, iid, ppvObject);
+        return Module1.InternalQueryInterface(pThis, pEntries, iid, ppvObject);
     }
 
     internal unsafe static AtlLib.GkPointer *ReadGjSlot(AtlLib.GjConnectionPoint *h)
@@ -503,14 +504,14 @@ internal partial class Module1
     internal unsafe static StdLibrary.NativeBlock16Slot09 *ConstructJoFromObjectId(StdLibrary.FbIterator *h, StdLibrary.NativeBlock16Slot09 *p, AcDbObjectId *_Val)
     {
         StdLibrary.NilTag nil;
-        Module1.gqq(h, p, false, _Val, nil);
+        Module1.ConstructNode(h, p, false, _Val, nil);
         return p;
     }
 
     internal unsafe static StdLibrary.NativeBlock16Slot07 *ConstructJnFromDatabase(StdLibrary.EzIterator *h, StdLibrary.NativeBlock16Slot07 *p, AcDbDatabase **_Val)
     {
         StdLibrary.NilTag nil;
-        Module1.gqx(h, p, false, _Val, nil);
+        Module1.ConstructNode(h, p, false, _Val, nil);
         return p;
     }
 
@@ -528,7 +529,7 @@ internal partial class Module1
 
     internal unsafe static void FreeHdBuffer48(StdLibrary.HdBuffer *h)
     {
-        Module1.fhp(*(long *)h, 1uL, 48uL);
+        Module1.Deallocate(*(long *)h, 1uL, 48uL);
     }
 
     internal unsafe static void NoOpRxEventReactor(AcRxEventReactor *h)
@@ -541,7 +542,7 @@ internal partial class Module1
 
     internal unsafe static void FreeHeBuffer40(StdLibrary.HeBuffer *h)
     {
-        Module1.fhp(*(long *)h, 1uL, 40uL);
+        Module1.Deallocate(*(long *)h, 1uL, 40uL);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
@@ -590,32 +591,32 @@ internal partial class Module1
 
     internal unsafe static int QueryPreviewProvider(AtlLib.SkPreviewProvider *h, _GUID *iid, void **ppvObject)
     {
-        return Module1.hwg((PreviewProvider*)h, iid, ppvObject);
+        return Module1.QueryInterface((PreviewProvider*)h, iid, ppvObject);
     }
 
     internal unsafe static int QueryCmdActivateOne(AtlLib.SlCmdActivate *h, _GUID *iid, void **ppvObject)
     {
-        return Module1.hwe((CmdActivate*)h, iid, ppvObject);
+        return Module1.QueryInterface((CmdActivate*)h, iid, ppvObject);
     }
 
     internal unsafe static int QuerySfmCommandHandler(AtlLib.SmCommandHandler *h, _GUID *iid, void **ppvObject)
     {
-        return Module1.hwb((SfmCommandHandler*)h, iid, ppvObject);
+        return Module1.QueryInterface((SfmCommandHandler*)h, iid, ppvObject);
     }
 
     internal unsafe static int QueryCmdActivateReference(AtlLib.SnCmdReference *h, _GUID *iid, void **ppvObject)
     {
-        return Module1.hvz((CmdActivateReference*)h, iid, ppvObject);
+        return Module1.QueryInterface((CmdActivateReference*)h, iid, ppvObject);
     }
 
     internal unsafe static int QueryCmdActivateTwo(AtlLib.SoCmdActivate *h, _GUID *iid, void **ppvObject)
     {
-        return Module1.hwe((CmdActivate*)h, iid, ppvObject);
+        return Module1.QueryInterface((CmdActivate*)h, iid, ppvObject);
     }
 
     internal unsafe static int QueryCmdActivateThree(AtlLib.SpCmdActivate *h, _GUID *iid, void **ppvObject)
     {
-        return Module1.hwe((CmdActivate*)h, iid, ppvObject);
+        return Module1.QueryInterface((CmdActivate*)h, iid, ppvObject);
     }
 
     internal unsafe static StdLibrary.OqPointer *ClearOqPointer(StdLibrary.OqPointer *h)
@@ -697,13 +698,13 @@ internal partial class Module1
 
     internal unsafe static AcGePoint3d *GetExtentsMinPoint(AcDbExtents *h, AcGePoint3d *p)
     {
-        Module1.hwh(p, (AcGePoint3d*)h);
+        Module1.CopyPoint(p, (AcGePoint3d*)h);
         return p;
     }
 
     internal static void SetDstReopening([MarshalAs(UnmanagedType.U1)] bool bDSTReopening)
     {
-        Module1.erm = bDSTReopening;
+        Module1.IsDstReopening = bDSTReopening;
     }
 
     internal unsafe static void NoOpModuleInit(AtlLib._ATL_MODULE70 *h)
@@ -725,8 +726,9 @@ internal partial class Module1
 
     internal unsafe static int ForwardRegisterById(AtlLib.CComModule *h, uint nResID, int bRegister, AtlLib._ATL_REGMAP_ENTRY *pMapEntries)
     {
-        // Unlike RegisterModuleById, this passes the request on to gwd and returns its result.
-        return Module1.gwd((AtlLib.CAtlModule*)h, nResID, bRegister, pMapEntries);
+        // Unlike RegisterModuleById, this passes the request on to UpdateRegistryFromResource and
+        // returns its result.
+        return Module1.UpdateRegistryFromResource((AtlLib.CAtlModule*)h, nResID, bRegister, pMapEntries);
     }
 
     internal unsafe static int NotImplementedRegObject(AtlLib.CRegObject *h, _GUID *A_0, void **A_1)
@@ -747,14 +749,14 @@ internal partial class Module1
 
     internal unsafe static void ResetGrState(AtlLib.GrState *h)
     {
-        Module1.gwm(h);
+        Module1.ClearState(h);
     }
 
     internal unsafe static void ReleaseGqHandle(AtlLib.GqHandle *h)
     {
         // The slot is zeroed after the release, so a second call passes 0 rather than the old
         // value.
-        Module1.hof(*(long *)h);
+        Module1.ReleaseHandle(*(long *)h);
         *(long *)h = 0L;
     }
 
@@ -769,12 +771,12 @@ internal partial class Module1
 
     internal unsafe static void AllocateGpBuffer(AtlLib.GpBuffer *h, ulong nBytes)
     {
-        // malloc returns null on failure. fik is then given E_OUTOFMEMORY (0x8007000E) before the
-        // pointer is stored.
+        // malloc returns null on failure. ThrowHResult is then given E_OUTOFMEMORY (0x8007000E)
+        // before the pointer is stored.
         char *ptr = (char*)(void*)Module1.malloc(nBytes);
         if (ptr == null)
         {
-            Module1.fik(-2147024882);
+            Module1.ThrowHResult(-2147024882);
         }
         *(long *)h = (long)ptr;
     }
@@ -841,7 +843,7 @@ internal partial class Module1
         char *ptr = (char*)(void*)Module1.malloc(nBytes);
         if (ptr == null)
         {
-            Module1.fik(-2147024882);
+            Module1.ThrowHResult(-2147024882);
         }
         *(long *)h = (long)ptr;
     }
@@ -856,7 +858,7 @@ internal partial class Module1
         byte *ptr = (byte*)(void*)Module1.malloc(nBytes);
         if (ptr == null)
         {
-            Module1.fik(-2147024882);
+            Module1.ThrowHResult(-2147024882);
         }
         *(long *)h = (long)ptr;
     }
@@ -871,9 +873,9 @@ internal partial class Module1
         }
         else if (ulong.MaxValue / tLeft < tRight)
         {
-            // 0x80070216, the HRESULT for the Win32 arithmetic-overflow error. If fik returns, the
-            // result is 0.
-            Module1.fik(-2147024362);
+            // 0x80070216, the HRESULT for the Win32 arithmetic-overflow error. If ThrowHResult
+            // returns, the result is 0.
+            Module1.ThrowHResult(-2147024362);
             result = 0uL;
         }
         else
@@ -921,7 +923,7 @@ internal partial class Module1
 
 	internal unsafe static int ForwardRegisterByName(AtlLib.CComModule *h, char *lpszRes, int bRegister, AtlLib._ATL_REGMAP_ENTRY *pMapEntries)
 	{
-		return Module1.gwd((AtlLib.CAtlModule*)h, lpszRes, bRegister, pMapEntries);
+		return Module1.UpdateRegistryFromResource((AtlLib.CAtlModule*)h, lpszRes, bRegister, pMapEntries);
 	}
 
 	internal unsafe static HWND__ *GetSettingsDialogButton(HWND__ *hTree)
@@ -952,9 +954,9 @@ internal partial class Module1
 
 	internal unsafe static void CloseDeleteDatabaseByName(char *tcDBName)
 	{
-		// The database is only closed when hab returns true. SheetSetMgr.Instance is used without
-		// its own null check.
-		if (Module1.hab())
+		// The database is only closed when HasSheetSetMgr returns true. SheetSetMgr.Instance is used
+		// without its own null check.
+		if (Module1.HasSheetSetMgr())
 		{
 			SheetSetMgr.Instance.CloseDeleteDatabase(new string(tcDBName));
 		}
@@ -970,7 +972,7 @@ internal partial class Module1
 
 	internal unsafe static void ForwardDialogHandle(SheetSetManagerDialog *h, HWND__ *hWnd)
 	{
-		Module1.heq(hWnd);
+		Module1.SetSheetSetManagerWindow(hWnd);
 	}
 
 	internal static void RaiseDmsUpdateEvent()
@@ -1070,15 +1072,15 @@ internal partial class Module1
 
 	internal unsafe static void FreeHjBuffer88(StdLibrary.HjBuffer *h)
 	{
-		Module1.fhp(*(long *)h, 1uL, 88uL);
+		Module1.Deallocate(*(long *)h, 1uL, 88uL);
 	}
 
 	internal unsafe static StdLibrary.DqIterator *SetSymmetricDifferenceRange(StdLibrary.DqIterator *h, StdLibrary.DqIterator _First1, StdLibrary.DqIterator _Last1, StdLibrary.DqIterator _First2, StdLibrary.DqIterator _Last2)
 	{
 		StdLibrary.tb tb;
-		// tb is default-initialized and only steers the overload of hgc. The result is written
-		// through h, which is also returned.
-		Module1.hgc(h, _First1, _Last1, _First2, _Last2, tb);
+		// tb is default-initialized and only steers the overload of SymmetricDifference. The result is
+		// written through h, which is also returned.
+		Module1.SymmetricDifference(h, _First1, _Last1, _First2, _Last2, tb);
 		return h;
 	}
 
@@ -1148,7 +1150,7 @@ internal partial class Module1
 
 	internal unsafe static void ResetPcEntries(StdLibrary.NativeBlock24Slot14 *h)
 	{
-		Module1.hhq(h);
+		Module1.Tidy(h);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -1171,7 +1173,7 @@ internal partial class Module1
 
 	internal unsafe static void RegisterExitHandlerThree()
 	{
-		Module1._atexit_m((delegate*<void>)(&Module1.hhw));
+		Module1._atexit_m((delegate*<void>)(&Module1.TidyEntryList));
 	}
 
 	internal unsafe static AtlLib.TwPointer *ReadTvSlot(AtlLib.TvReference *h)
@@ -1225,7 +1227,7 @@ internal partial class Module1
 
 	internal unsafe static void ResetUbIterator(StdLibrary.NativeBlock24Slot01 *h)
 	{
-		Module1.hjo(h);
+		Module1.Tidy(h);
 	}
 
 	internal unsafe static StdLibrary.NativeBlock16Slot01 *GetTqEndPointer(StdLibrary.TqEndPointer *h)
@@ -1289,6 +1291,6 @@ internal partial class Module1
 
 	internal unsafe static void ResetQnIterator(StdLibrary.NativeBlock24Slot07 *h)
 	{
-		Module1.hjs(h);
+		Module1.Tidy(h);
 	}
 }

@@ -95,14 +95,14 @@ internal partial class Module1
         return one == other;
     }
 
-    internal unsafe static Acad.ErrorStatus hqe(AcDbDatabase* database, AcDbTextStyleTable** pTable, OpenMode mode)
+    internal unsafe static Acad.ErrorStatus GetTextStyleTable(AcDbDatabase* database, AcDbTextStyleTable** pTable, OpenMode mode)
     {
         if (database->TextStyleTable == null) return Acad.ErrorStatus.NotFound;
         *pTable = database->TextStyleTable;
         return Acad.ErrorStatus.Ok;
     }
 
-    internal unsafe static void hwh(AcGePoint3d* target, AcGePoint3d* source)
+    internal unsafe static void CopyPoint(AcGePoint3d* target, AcGePoint3d* source)
     {
         *target = *source;
     }

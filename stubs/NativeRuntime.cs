@@ -192,12 +192,12 @@ internal partial class Module1
         if (block != 0L) Marshal.FreeHGlobal((IntPtr)block);
     }
 
-    internal static void fhp(long block, ulong count, ulong size)
+    internal static void Deallocate(long block, ulong count, ulong size)
     {
         free(block);
     }
 
-    internal static void hof(long handle)
+    internal static void ReleaseHandle(long handle)
     {
         free(handle);
     }
@@ -210,52 +210,52 @@ internal partial class Module1
         pointers[0] = pointers[1] = pointers[2] = 0L;
     }
 
-    internal unsafe static void gfe(StdLibrary.NativeBlock24Slot05* v) { TidyVector(v); }
-    internal unsafe static void gkf(StdLibrary.NativeBlock24Slot15* v) { TidyVector(v); }
-    internal unsafe static void gmd(StdLibrary.NativeBlock24Slot04* v) { TidyVector(v); }
-    internal unsafe static void gmf(StdLibrary.NativeBlock24Slot03* v) { TidyVector(v); }
-    internal unsafe static void hhq(StdLibrary.NativeBlock24Slot14* v) { TidyVector(v); }
-    internal unsafe static void hjo(StdLibrary.NativeBlock24Slot01* v) { TidyVector(v); }
-    internal unsafe static void hjs(StdLibrary.NativeBlock24Slot07* v) { TidyVector(v); }
+    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot05* v) { TidyVector(v); }
+    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot15* v) { TidyVector(v); }
+    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot04* v) { TidyVector(v); }
+    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot03* v) { TidyVector(v); }
+    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot14* v) { TidyVector(v); }
+    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot01* v) { TidyVector(v); }
+    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot07* v) { TidyVector(v); }
 
-    internal unsafe static void gkp(AcadCore.RqIterator* slot)
+    internal unsafe static void FreeSlot(AcadCore.RqIterator* slot)
     {
         free(*(long*)slot);
         *(long*)slot = 0L;
     }
 
-    internal unsafe static void gwm(AtlLib.GrState* state)
+    internal unsafe static void ClearState(AtlLib.GrState* state)
     {
         *(long*)state = 0L;
     }
 
-    internal unsafe static docReload_stc* gee(docReload_stc* first, docReload_stc* last, docReload_stc* dest, StdLibrary.QyIterator* al, StdLibrary._General_ptr_iterator_tag category, StdLibrary._Any_tag tag)
+    internal unsafe static docReload_stc* CopyRange(docReload_stc* first, docReload_stc* last, docReload_stc* dest, StdLibrary.QyIterator* al, StdLibrary._General_ptr_iterator_tag category, StdLibrary._Any_tag tag)
     {
         while (first != last) *dest++ = *first++;
         return dest;
     }
 
-    internal unsafe static void gku(StdLibrary.FrIterator* al, StdLibrary.NativeBlock16Slot11* node, bool flag, StdLibrary.WValue* value, StdLibrary.NilTag nil)
+    internal unsafe static void ConstructNode(StdLibrary.FrIterator* al, StdLibrary.NativeBlock16Slot11* node, bool flag, StdLibrary.WValue* value, StdLibrary.NilTag nil)
     {
         *(long*)node = *(long*)value;
     }
 
-    internal unsafe static void gqq(StdLibrary.FbIterator* al, StdLibrary.NativeBlock16Slot09* node, bool flag, AcDbObjectId* value, StdLibrary.NilTag nil)
+    internal unsafe static void ConstructNode(StdLibrary.FbIterator* al, StdLibrary.NativeBlock16Slot09* node, bool flag, AcDbObjectId* value, StdLibrary.NilTag nil)
     {
         *(long*)node = *(long*)value;
     }
 
-    internal unsafe static void gqx(StdLibrary.EzIterator* al, StdLibrary.NativeBlock16Slot07* node, bool flag, AcDbDatabase** value, StdLibrary.NilTag nil)
+    internal unsafe static void ConstructNode(StdLibrary.EzIterator* al, StdLibrary.NativeBlock16Slot07* node, bool flag, AcDbDatabase** value, StdLibrary.NilTag nil)
     {
         *(long*)node = *(long*)value;
     }
 
-    internal unsafe static int fqa(StdLibrary.WValue* left, StdLibrary.WValue* right)
+    internal unsafe static int IsEqual(StdLibrary.WValue* left, StdLibrary.WValue* right)
     {
         return *(long*)left == *(long*)right ? 1 : 0;
     }
 
-    internal unsafe static void fqf(EbState* state, int value)
+    internal unsafe static void SetState(EbState* state, int value)
     {
         *(long*)state = value;
     }
@@ -264,7 +264,7 @@ internal partial class Module1
     /// Writes the symmetric difference of two sorted ranges of 64-bit values from the position
     /// that *dest holds, and leaves *dest at its end.
     /// </summary>
-    internal unsafe static void hgc(StdLibrary.DqIterator* dest, StdLibrary.DqIterator first1, StdLibrary.DqIterator last1, StdLibrary.DqIterator first2, StdLibrary.DqIterator last2, StdLibrary.tb tag)
+    internal unsafe static void SymmetricDifference(StdLibrary.DqIterator* dest, StdLibrary.DqIterator first1, StdLibrary.DqIterator last1, StdLibrary.DqIterator first2, StdLibrary.DqIterator last2, StdLibrary.tb tag)
     {
         ulong* a = *(ulong**)&first1, aEnd = *(ulong**)&last1, b = *(ulong**)&first2, bEnd = *(ulong**)&last2;
         ulong* d = *(ulong**)dest;
@@ -279,7 +279,7 @@ internal partial class Module1
         *(ulong**)dest = d;
     }
 
-    internal static void fik(int hr)
+    internal static void ThrowHResult(int hr)
     {
         Marshal.ThrowExceptionForHR(hr);
     }
@@ -288,7 +288,7 @@ internal partial class Module1
     /// Walks an ATL interface map, ended by a null IID: IUnknown takes the first entry, a matching
     /// IID the object's address plus the entry's offset.
     /// </summary>
-    internal unsafe static int gpq(void* pThis, AtlLib._ATL_INTMAP_ENTRY* entries, _GUID* iid, void** ppvObject)
+    internal unsafe static int InternalQueryInterface(void* pThis, AtlLib._ATL_INTMAP_ENTRY* entries, _GUID* iid, void** ppvObject)
     {
         for (var entry = entries; entry->piid != null; entry++)
         {
@@ -303,12 +303,12 @@ internal partial class Module1
     }
 
     /// <summary>There is no registry here: registration fails with E_FAIL.</summary>
-    internal unsafe static int gwd(AtlLib.CAtlModule* module, uint nResID, int bRegister, AtlLib._ATL_REGMAP_ENTRY* entries)
+    internal unsafe static int UpdateRegistryFromResource(AtlLib.CAtlModule* module, uint nResID, int bRegister, AtlLib._ATL_REGMAP_ENTRY* entries)
     {
         return -2147467259;
     }
 
-    internal unsafe static int gwd(AtlLib.CAtlModule* module, char* lpszRes, int bRegister, AtlLib._ATL_REGMAP_ENTRY* entries)
+    internal unsafe static int UpdateRegistryFromResource(AtlLib.CAtlModule* module, char* lpszRes, int bRegister, AtlLib._ATL_REGMAP_ENTRY* entries)
     {
         return -2147467259;
     }

@@ -306,7 +306,7 @@ public unsafe class Module1Tests
         }
 
         Module1.SetDstReopening(true);
-        Assert.True(Module1.erm);
+        Assert.True(Module1.IsDstReopening);
         Module1.ForwardDialogHandle(null, (HWND__*)77);
         Assert.Equal((IntPtr)77, Module1.SheetSetManagerWindow);
         SheetSetMgr.Instance = null;
