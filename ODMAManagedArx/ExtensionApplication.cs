@@ -16,9 +16,9 @@ namespace ODMAManagedArx
             WDManager.Dms = new DmsConnection();
             SheetSetMgr.Instance = new SheetSetMgr();
             UnderlayFormProcessor.Instance = new UnderlayFormProcessor();
-            Module1.RegisterExitHandlerOne();
-            Module1.RegisterExitHandlerTwo();
-            Module1.RegisterExitHandlerThree();
+            Module1.RegisterFontStyleListCleanup();
+            Module1.RegisterFontDescriptionListCleanup();
+            Module1.RegisterEntryListCleanup();
             Module1.InitializePwRibbon();
             Module1.ShowPwRibbon();
         }

@@ -28,9 +28,9 @@ internal partial class Module1
     /// The unsigned value is stored bit for bit, so values above long.MaxValue keep their bit
     /// pattern and read back as negative longs.
     /// </summary>
-    internal unsafe static AcDbHandle *SetHandleValue(AcDbHandle *h, ulong A_0)
+    internal unsafe static AcDbHandle *SetHandleValue(AcDbHandle *h, ulong value)
     {
-        *(long *)h = (long)A_0;
+        *(long *)h = (long)value;
         return h;
     }
 
@@ -311,14 +311,14 @@ internal partial class Module1
         Module1.Tidy(h);
     }
 
-    internal unsafe static void RegisterExitHandlerOne()
+    internal unsafe static void RegisterFontStyleListCleanup()
     {
         // Handlers registered through the exit-time list run at shutdown in reverse order of
         // registration.
         Module1._atexit_m((delegate*<void>)(&Module1.TidyFontStyleList));
     }
 
-    internal unsafe static void RegisterExitHandlerTwo()
+    internal unsafe static void RegisterFontDescriptionListCleanup()
     {
         Module1._atexit_m((delegate*<void>)(&Module1.TidyFontDescriptionList));
     }
@@ -483,17 +483,17 @@ internal partial class Module1
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool AreObjectIdsNotEqual(AcDbObjectId *h, AcDbObjectId *A_0)
+    internal unsafe static bool AreObjectIdsNotEqual(AcDbObjectId *h, AcDbObjectId *other)
     {
-        AcDbStub *otherId = (AcDbStub*)(*(long *)A_0);
+        AcDbStub *otherId = (AcDbStub*)(*(long *)other);
         // Ids are compared through their stub pointers, not through the raw 64-bit slots.
         return !Module1.c5ObjIdIsEqualTo((AcDbStub*)(*(long *)h), otherId);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
-    internal unsafe static bool AreHandlesNotEqual(AcDbHandle *h, AcDbHandle *A_0)
+    internal unsafe static bool AreHandlesNotEqual(AcDbHandle *h, AcDbHandle *other)
     {
-        return (long)(*(long *)h) != (long)(*(long *)A_0) != false;
+        return (long)(*(long *)h) != (long)(*(long *)other) != false;
     }
 
     internal unsafe static AcDbHandle *AsHandlePointer(AcDbHandle *h)
@@ -731,18 +731,18 @@ internal partial class Module1
         return Module1.UpdateRegistryFromResource((AtlLib.CAtlModule*)h, nResID, bRegister, pMapEntries);
     }
 
-    internal unsafe static int NotImplementedRegObject(AtlLib.CRegObject *h, _GUID *A_0, void **A_1)
+    internal unsafe static int NotImplementedRegObject(AtlLib.CRegObject *h, _GUID *iid, void **ppvObject)
     {
         // E_NOTIMPL, 0x80004001. ppvObject is left unwritten.
         return -2147467263;
     }
 
-    internal unsafe static uint GetRegObjectOne(AtlLib.CRegObject *h)
+    internal unsafe static uint AddRefRegObject(AtlLib.CRegObject *h)
     {
         return 1u;
     }
 
-    internal unsafe static uint GetRegObjectZero(AtlLib.CRegObject *h)
+    internal unsafe static uint ReleaseRegObject(AtlLib.CRegObject *h)
     {
         return 0u;
     }
@@ -1171,7 +1171,7 @@ internal partial class Module1
 		return true;
 	}
 
-	internal unsafe static void RegisterExitHandlerThree()
+	internal unsafe static void RegisterEntryListCleanup()
 	{
 		Module1._atexit_m((delegate*<void>)(&Module1.TidyEntryList));
 	}

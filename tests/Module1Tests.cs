@@ -127,7 +127,7 @@ public unsafe class Module1Tests
         Assert.Equal(-2147467259, Module1.ForwardRegisterById(null, 1, 1, null));
         Assert.Equal(-2147467259, Module1.ForwardRegisterByName(null, null, 0, null));
         Assert.Equal(-2147467263, Module1.NotImplementedRegObject(null, null, null));
-        Assert.Equal(1u, Module1.GetRegObjectOne(null));
+        Assert.Equal(1u, Module1.AddRefRegObject(null));
 
         long* variant = stackalloc long[] { 8, (long)Marshal.StringToBSTR("text"), 7 };
         Module1.ClearComVariant((AtlLib.CComVariant*)variant);
@@ -222,9 +222,9 @@ public unsafe class Module1Tests
         Module1.FontStyleList = *(NativeBlock24Slot04*)Vector(1, 2);
         Module1.FontDescriptionList = *(NativeBlock24Slot03*)Vector(3);
         Module1.EntryList = *(NativeBlock24Slot14*)Vector(4, 5, 6);
-        Module1.RegisterExitHandlerOne();
-        Module1.RegisterExitHandlerTwo();
-        Module1.RegisterExitHandlerThree();
+        Module1.RegisterFontStyleListCleanup();
+        Module1.RegisterFontDescriptionListCleanup();
+        Module1.RegisterEntryListCleanup();
 
         Module1.RunExitHandlers();
 
