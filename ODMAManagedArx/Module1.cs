@@ -21,7 +21,7 @@ internal partial class Module1
     internal unsafe static bool IsNullHandle(AcDbHandle *h)
     {
         // True only when all 64 bits of the stored handle value are zero.
-        return (long)(*(long *)h) != 0L == false;
+        return *(long *)h == 0L;
     }
 
     /// <summary>
@@ -78,19 +78,18 @@ internal partial class Module1
     {
         // Only the first UTF-16 code unit of each string is compared. The sign gives the order,
         // for example 'a' (97) minus 'b' (98) gives -1.
-        return (int)(*(ushort *)_Cpc1) - (int)(*(ushort *)_Cpc2);
+        return *_Cpc1 - *_Cpc2;
     }
 
     internal unsafe static HWND__ **ReadHandleSlot(StdLibrary.FlSlot *h)
     {
-        ulong num = (ulong)(*(long *)h);
-        return (HWND__**)num;
+        return (HWND__**)(*(long *)h);
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreIteratorsNotEqual(StdLibrary.FkIterator *h, StdLibrary.FkIterator *_Right)
     {
-        return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+        return *(long *)h != *(long *)_Right;
     }
 
     internal unsafe static StdLibrary.FlSlot *CopyToFlSlot(StdLibrary.NativeBlock24Slot05 *h, StdLibrary.FlSlot *p)
@@ -107,7 +106,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreRePositionsNotEqual(StdLibrary.ReIterator *h, StdLibrary.ReIterator *_Right)
     {
-        return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+        return *(long *)h != *(long *)_Right;
     }
 
     /// <summary>
@@ -116,8 +115,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static StdLibrary.NativeBlock16Slot03 *GetReEndPointer(StdLibrary.ReIterator *h)
     {
-        ulong num = (ulong)(*(long *)h) + 32uL;
-        return (StdLibrary.NativeBlock16Slot03*)num;
+        return (StdLibrary.NativeBlock16Slot03*)(*(long *)h + 32L);
     }
 
     internal unsafe static StdLibrary.RdSlot *CopyToRdSlot(StdLibrary.RhIterator *h, StdLibrary.RdSlot *p)
@@ -153,8 +151,7 @@ internal partial class Module1
 
     internal unsafe static StdLibrary.NativeBlock40Slot05 *GetFyEndPointer(StdLibrary.FyPointer *h)
     {
-        ulong num = (ulong)(*(long *)h) + 32uL;
-        return (StdLibrary.NativeBlock40Slot05*)num;
+        return (StdLibrary.NativeBlock40Slot05*)(*(long *)h + 32L);
     }
 
     internal unsafe static StdLibrary.FvPointer *ClearFvPointer(StdLibrary.FvPointer *h)
@@ -165,15 +162,13 @@ internal partial class Module1
 
     internal unsafe static uint *ReadFtPointer(StdLibrary.FtSlot *h)
     {
-        ulong num = (ulong)(*(long *)h);
-        return (uint*)num;
+        return (uint*)(*(long *)h);
     }
 
     internal unsafe static StdLibrary.NativeBlock8Slot01 *GetFvOffset28(StdLibrary.FvPointer *h)
     {
         // Offset 28 is not a multiple of 8, so the result may not be 8-byte aligned.
-        ulong num = (ulong)(*(long *)h) + 28uL;
-        return (StdLibrary.NativeBlock8Slot01*)num;
+        return (StdLibrary.NativeBlock8Slot01*)(*(long *)h + 28L);
     }
 
     internal unsafe static StdLibrary.FsSlot *CopyToFsSlot(StdLibrary.NativeBlock24Slot15 *h, StdLibrary.FsSlot *p)
@@ -185,13 +180,12 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreFsPositionsNotEqual(StdLibrary.FsSlot *h, StdLibrary.FsSlot *_Right)
     {
-        return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+        return *(long *)h != *(long *)_Right;
     }
 
     internal unsafe static uint *ReadFsPointer(StdLibrary.FsSlot *h)
     {
-        ulong num = (ulong)(*(long *)h);
-        return (uint*)num;
+        return (uint*)(*(long *)h);
     }
 
     internal unsafe static void FreeIhBuffer72(StdLibrary.IhBuffer *h)
@@ -202,7 +196,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreDnPositionsNotEqual(StdLibrary.DnPosition *h, StdLibrary.DnPosition *_Right)
     {
-        return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+        return *(long *)h != *(long *)_Right;
     }
 
     internal unsafe static StdLibrary.FyPointer *CopyToFySlot(StdLibrary.GaSlot *h, StdLibrary.FyPointer *p)
@@ -219,7 +213,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreDmPositionsNotEqual(StdLibrary.DmPosition *h, StdLibrary.DmPosition *_Right)
     {
-        return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+        return *(long *)h != *(long *)_Right;
     }
 
     internal unsafe static StdLibrary.FvPointer *CopyToFvSlot(StdLibrary.FxIterator *h, StdLibrary.FvPointer *p)
@@ -250,7 +244,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreRsPositionsNotEqual(StdLibrary.RsPosition *h, StdLibrary.RsPosition *_Right)
     {
-        return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+        return *(long *)h != *(long *)_Right;
     }
 
     internal unsafe static FontDesrEntry *ReadRtFontEntry(StdLibrary.RtFontEntry *h)
@@ -315,12 +309,12 @@ internal partial class Module1
     {
         // Handlers registered through the exit-time list run at shutdown in reverse order of
         // registration.
-        Module1._atexit_m((delegate*<void>)(&Module1.TidyFontStyleList));
+        Module1._atexit_m(&Module1.TidyFontStyleList);
     }
 
     internal unsafe static void RegisterFontDescriptionListCleanup()
     {
-        Module1._atexit_m((delegate*<void>)(&Module1.TidyFontDescriptionList));
+        Module1._atexit_m(&Module1.TidyFontDescriptionList);
     }
 
     internal unsafe static AtlLib.RyPointer *ReadRxPointer(AtlLib.RxConnectionPoints *h)
@@ -367,7 +361,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreFaPositionsNotEqual(StdLibrary.FaObjectId *h, StdLibrary.FaObjectId *_Right)
     {
-        return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+        return *(long *)h != *(long *)_Right;
     }
 
     internal unsafe static StdLibrary.FaObjectId *CopyToFaSlot(StdLibrary.FbIterator *h, StdLibrary.FaObjectId *p)
@@ -382,18 +376,13 @@ internal partial class Module1
     /// </summary>
     internal unsafe static int GetEmTypeInfoCount(AtlLib.EmTypeInfo *h, uint *pctinfo)
     {
-        int result;
         if (pctinfo != null)
         {
-            *(int *)pctinfo = 1;
-            result = 0;
+            *pctinfo = 1;
+            return 0;
         }
-        else
-        {
-            // E_POINTER, 0x80004003.
-            result = -2147467261;
-        }
-        return result;
+        // E_POINTER, 0x80004003.
+        return -2147467261;
     }
 
     internal unsafe static AtlLib.ComBstr *ClearComBstr(AtlLib.ComBstr *h)
@@ -404,17 +393,12 @@ internal partial class Module1
 
     internal unsafe static int GetElTypeInfoCount(AtlLib.ElTypeInfo *h, uint *pctinfo)
     {
-        int result;
         if (pctinfo != null)
         {
-            *(int *)pctinfo = 1;
-            result = 0;
+            *pctinfo = 1;
+            return 0;
         }
-        else
-        {
-            result = -2147467261;
-        }
-        return result;
+        return -2147467261;
     }
 
     /// <summary>
@@ -422,8 +406,7 @@ internal partial class Module1
     /// </summary>
     internal unsafe static AcDbObjectId *GetFaObjectIdSlot(StdLibrary.FaObjectId *h)
     {
-        ulong num = (ulong)(*(long *)h) + 32uL;
-        return (AcDbObjectId*)num;
+        return (AcDbObjectId*)(*(long *)h + 32L);
     }
 
     internal unsafe static void NoOpObjectRootInit(AtlLib.CComObjectRootBase *h)
@@ -485,15 +468,14 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreObjectIdsNotEqual(AcDbObjectId *h, AcDbObjectId *other)
     {
-        AcDbStub *otherId = (AcDbStub*)(*(long *)other);
         // Ids are compared through their stub pointers, not through the raw 64-bit slots.
-        return !Module1.c5ObjIdIsEqualTo((AcDbStub*)(*(long *)h), otherId);
+        return !Module1.c5ObjIdIsEqualTo((AcDbStub*)(*(long *)h), (AcDbStub*)(*(long *)other));
     }
 
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreHandlesNotEqual(AcDbHandle *h, AcDbHandle *other)
     {
-        return (long)(*(long *)h) != (long)(*(long *)other) != false;
+        return *(long *)h != *(long *)other;
     }
 
     internal unsafe static AcDbHandle *AsHandlePointer(AcDbHandle *h)
@@ -548,7 +530,7 @@ internal partial class Module1
     [return: MarshalAs(UnmanagedType.U1)]
     internal unsafe static bool AreDlPositionsNotEqual(StdLibrary.DlPosition *h, StdLibrary.DlPosition *_Right)
     {
-        return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+        return *(long *)h != *(long *)_Right;
     }
 
     internal unsafe static StdLibrary.DlPosition *CopyToDlSlot(StdLibrary.EzIterator *h, StdLibrary.DlPosition *p)
@@ -633,62 +615,42 @@ internal partial class Module1
 
     internal unsafe static int GetEqTypeInfoCount(AtlLib.EqTypeInfo *h, uint *pctinfo)
     {
-        int result;
         if (pctinfo != null)
         {
-            *(int *)pctinfo = 1;
-            result = 0;
+            *pctinfo = 1;
+            return 0;
         }
-        else
-        {
-            result = -2147467261;
-        }
-        return result;
+        return -2147467261;
     }
 
     internal unsafe static int GetEpTypeInfoCount(AtlLib.EpTypeInfo *h, uint *pctinfo)
     {
-        int result;
         if (pctinfo != null)
         {
-            *(int *)pctinfo = 1;
-            result = 0;
+            *pctinfo = 1;
+            return 0;
         }
-        else
-        {
-            result = -2147467261;
-        }
-        return result;
+        return -2147467261;
     }
 
     internal unsafe static int GetEoTypeInfoCount(AtlLib.EoTypeInfo *h, uint *pctinfo)
     {
-        int result;
         if (pctinfo != null)
         {
-            *(int *)pctinfo = 1;
-            result = 0;
+            *pctinfo = 1;
+            return 0;
         }
-        else
-        {
-            result = -2147467261;
-        }
-        return result;
+        return -2147467261;
     }
 
     internal unsafe static int GetEnTypeInfoCount(AtlLib.EnTypeInfo *h, uint *pctinfo)
     {
-        int result;
         if (pctinfo != null)
         {
-            *(int *)pctinfo = 1;
-            result = 0;
+            *pctinfo = 1;
+            return 0;
         }
-        else
-        {
-            result = -2147467261;
-        }
-        return result;
+        return -2147467261;
     }
 
     internal unsafe static IDispatch *AsDispatchPointer(IDispatch *h)
@@ -773,7 +735,7 @@ internal partial class Module1
     {
         // malloc returns null on failure. ThrowHResult is then given E_OUTOFMEMORY (0x8007000E)
         // before the pointer is stored.
-        char *ptr = (char*)(void*)Module1.malloc(nBytes);
+        char *ptr = (char*)Module1.malloc(nBytes);
         if (ptr == null)
         {
             Module1.ThrowHResult(-2147024882);
@@ -784,53 +746,38 @@ internal partial class Module1
     internal static int GetLastHResult()
     {
         uint lastError = Module1.GetLastError();
-        uint num;
         // Values that are zero or negative as signed ints are passed through unchanged, since they
         // are already success or HRESULT-shaped. Positive Win32 codes keep their low 16 bits under
         // the 0x80070000 prefix, so 5 becomes 0x80070005.
         if ((int)lastError <= 0)
         {
-            num = lastError;
+            return (int)lastError;
         }
-        else
-        {
-            num = (lastError & 65535U | 2147942400U);
-        }
-        return (int)num;
+        return (int)(lastError & 65535U | 2147942400U);
     }
 
     internal unsafe static void *AllocateTaskMemory(uint nCount, uint nSize)
     {
         // The product is taken in 64 bits so that it cannot wrap. A byte count above 0xFFFFFFFF
         // returns null without allocating. For example, 65536 * 65536 = 2^32 is rejected.
-        ulong num = (ulong)nCount * (ulong)nSize;
-        uint num2;
-        if (num <= 4294967295uL)
-        {
-            num2 = (uint)num;
-        }
-        else
+        ulong num = (ulong)nCount * nSize;
+        if (num > uint.MaxValue)
         {
             return null;
         }
-        return (void*)Module1.CoTaskMemAlloc(num2);
+        return (void*)Module1.CoTaskMemAlloc((uint)num);
     }
 
     internal unsafe static void *ReallocateTaskMemory(void *pvMemory, uint nCount, uint nSize)
     {
         // Same size check as AllocateTaskMemory. On overflow, null is returned and pvMemory is
         // neither reallocated nor freed, so the caller still owns it.
-        ulong num = (ulong)nCount * (ulong)nSize;
-        uint num2;
-        if (num <= 4294967295uL)
-        {
-            num2 = (uint)num;
-        }
-        else
+        ulong num = (ulong)nCount * nSize;
+        if (num > uint.MaxValue)
         {
             return null;
         }
-        return (void*)Module1.CoTaskMemRealloc(pvMemory, num2);
+        return (void*)Module1.CoTaskMemRealloc(pvMemory, (uint)num);
     }
 
     internal unsafe static void FreeGoBuffer(AtlLib.GoBuffer *h)
@@ -840,7 +787,7 @@ internal partial class Module1
 
     internal unsafe static void AllocateGoBuffer(AtlLib.GoBuffer *h, ulong nBytes)
     {
-        char *ptr = (char*)(void*)Module1.malloc(nBytes);
+        char *ptr = (char*)Module1.malloc(nBytes);
         if (ptr == null)
         {
             Module1.ThrowHResult(-2147024882);
@@ -855,7 +802,7 @@ internal partial class Module1
 
     internal unsafe static void AllocateGnBuffer(AtlLib.GnBuffer *h, ulong nBytes)
     {
-        byte *ptr = (byte*)(void*)Module1.malloc(nBytes);
+        byte *ptr = (byte*)Module1.malloc(nBytes);
         if (ptr == null)
         {
             Module1.ThrowHResult(-2147024882);
@@ -865,24 +812,19 @@ internal partial class Module1
 
     internal static ulong MultiplyWithOverflowCheck(ulong tLeft, ulong tRight)
     {
-        ulong result;
         // Zero is handled first, which avoids dividing by zero in the overflow test.
         if (tLeft == 0uL)
         {
-            result = 0uL;
+            return 0uL;
         }
-        else if (ulong.MaxValue / tLeft < tRight)
+        if (ulong.MaxValue / tLeft < tRight)
         {
             // 0x80070216, the HRESULT for the Win32 arithmetic-overflow error. If ThrowHResult
             // returns, the result is 0.
             Module1.ThrowHResult(-2147024362);
-            result = 0uL;
+            return 0uL;
         }
-        else
-        {
-            result = tLeft * tRight;
-        }
-        return result;
+        return tLeft * tRight;
     }
 
     /// <summary>
@@ -908,17 +850,12 @@ internal partial class Module1
 
     internal static int ConvertWin32ErrorToHResult(uint nError)
     {
-        uint num;
         // Same mapping as GetLastHResult, for example 2 becomes 0x80070002 and 0 stays 0.
         if ((int)nError <= 0)
         {
-            num = nError;
+            return (int)nError;
         }
-        else
-        {
-            num = (nError & 65535U | 2147942400U);
-        }
-        return (int)num;
+        return (int)(nError & 65535U | 2147942400U);
     }
 
 	internal unsafe static int ForwardRegisterByName(AtlLib.CComModule *h, char *lpszRes, int bRegister, AtlLib._ATL_REGMAP_ENTRY *pMapEntries)
@@ -966,8 +903,7 @@ internal partial class Module1
 	{
 		// Elements are 8-byte window handles, so _Pos 4 addresses base + 32. No bounds check is
 		// made.
-		ulong num = (ulong)(*(long *)h) + _Pos * 8uL;
-		return (HWND__**)num;
+		return (HWND__**)((ulong)(*(long *)h) + _Pos * 8uL);
 	}
 
 	internal unsafe static void ForwardDialogHandle(SheetSetManagerDialog *h, HWND__ *hWnd)
@@ -1006,14 +942,12 @@ internal partial class Module1
 	internal unsafe static bool IsUnderlayFormRecognized(HWND__ *hwnd)
 	{
 		// The IntPtr only carries the window handle value. No ownership passes to the processor.
-		IntPtr formWindHandle = new IntPtr((void *)hwnd);
-		return UnderlayFormProcessor.Instance.IsFormRecognized(formWindHandle);
+		return UnderlayFormProcessor.Instance.IsFormRecognized(new IntPtr(hwnd));
 	}
 
 	internal unsafe static void ProcessUnderlayForm(HWND__ *hwnd)
 	{
-		IntPtr windHandle = new IntPtr((void *)hwnd);
-		UnderlayFormProcessor.Instance.ProcessForm(windHandle);
+		UnderlayFormProcessor.Instance.ProcessForm(new IntPtr(hwnd));
 	}
 
 	internal unsafe static AtlLib.TgNamedNodeMap *ReadTfSlot(AtlLib.TfNamedNodeMap *h)
@@ -1092,8 +1026,7 @@ internal partial class Module1
 
 	internal unsafe static StdLibrary.NativeBlock56Slot01 *GetDdEndPointer(StdLibrary.DdPointer *h)
 	{
-		ulong num = (ulong)(*(long *)h) + 32uL;
-		return (StdLibrary.NativeBlock56Slot01*)num;
+		return (StdLibrary.NativeBlock56Slot01*)(*(long *)h + 32L);
 	}
 
 	internal unsafe static StdLibrary.DdPointer *CopyToDdSlot(StdLibrary.FdIterator *h, StdLibrary.DdPointer *p)
@@ -1105,7 +1038,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool AreDePositionsNotEqual(StdLibrary.DeIterator *h, StdLibrary.DeIterator *_Right)
 	{
-		return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+		return *(long *)h != *(long *)_Right;
 	}
 
 	internal unsafe static void ClearComVariant(AtlLib.CComVariant *h)
@@ -1120,7 +1053,7 @@ internal partial class Module1
 	{
 		// Two values are equal when their stored 64-bit pointers match. The objects they point to
 		// are not compared.
-		return (long)(*(long *)h) == (long)(*(long *)_Right) != false;
+		return *(long *)h == *(long *)_Right;
 	}
 
 	internal unsafe static VariableStorage.PWVariableToStore *ReadTkPublishedVariable(StdLibrary.TkVariable *h)
@@ -1131,8 +1064,7 @@ internal partial class Module1
 	internal unsafe static VariableStorage.PWVariableToStore *GetFqVariableAt(StdLibrary.NativeBlock24Slot08 *h, ulong _Pos)
 	{
 		// Entries are 80 bytes apart, so _Pos 2 addresses base + 160.
-		ulong num = (ulong)(*(long *)h) + _Pos * 80uL;
-		return (VariableStorage.PWVariableToStore*)num;
+		return (VariableStorage.PWVariableToStore*)((ulong)(*(long *)h) + _Pos * 80uL);
 	}
 
 	internal unsafe static StdLibrary.TkVariable *CopyToTkSlot(StdLibrary.NativeBlock24Slot08 *h, StdLibrary.TkVariable *p)
@@ -1144,8 +1076,7 @@ internal partial class Module1
 	internal unsafe static StdLibrary.NativeBlock40Slot04 *GetPcEntryAt(StdLibrary.NativeBlock24Slot14 *h, ulong _Pos)
 	{
 		// Entries are 40 bytes apart, so _Pos 3 addresses base + 120.
-		ulong num = (ulong)(*(long *)h) + _Pos * 40uL;
-		return (StdLibrary.NativeBlock40Slot04*)num;
+		return (StdLibrary.NativeBlock40Slot04*)((ulong)(*(long *)h) + _Pos * 40uL);
 	}
 
 	internal unsafe static void ResetPcEntries(StdLibrary.NativeBlock24Slot14 *h)
@@ -1173,7 +1104,7 @@ internal partial class Module1
 
 	internal unsafe static void RegisterEntryListCleanup()
 	{
-		Module1._atexit_m((delegate*<void>)(&Module1.TidyEntryList));
+		Module1._atexit_m(&Module1.TidyEntryList);
 	}
 
 	internal unsafe static AtlLib.TwPointer *ReadTvSlot(AtlLib.TvReference *h)
@@ -1211,7 +1142,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool AreTzPositionsNotEqual(StdLibrary.TzPosition *h, StdLibrary.TzPosition *_Right)
 	{
-		return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+		return *(long *)h != *(long *)_Right;
 	}
 
 	internal unsafe static AcDbObjectId *ReadUaObjectId(StdLibrary.UaObjectId *h)
@@ -1233,14 +1164,13 @@ internal partial class Module1
 	internal unsafe static StdLibrary.NativeBlock16Slot01 *GetTqEndPointer(StdLibrary.TqEndPointer *h)
 	{
 		// As with the other end pointers, the result is 32 bytes past the stored base.
-		ulong num = (ulong)(*(long *)h) + 32uL;
-		return (StdLibrary.NativeBlock16Slot01*)num;
+		return (StdLibrary.NativeBlock16Slot01*)(*(long *)h + 32L);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool AreTrPositionsNotEqual(StdLibrary.TrPosition *h, StdLibrary.TrPosition *_Right)
 	{
-		return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+		return *(long *)h != *(long *)_Right;
 	}
 
 	internal unsafe static StdLibrary.TqEndPointer *CopyToTqSlot(StdLibrary.UdIterator *h, StdLibrary.TqEndPointer *p)
@@ -1252,7 +1182,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool AreUePositionsNotEqual(StdLibrary.UePosition *h, StdLibrary.UePosition *_Right)
 	{
-		return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+		return *(long *)h != *(long *)_Right;
 	}
 
 	internal unsafe static ReferenceElementDefinition *ReadUfReference(StdLibrary.UfReference *h)
@@ -1275,7 +1205,7 @@ internal partial class Module1
 	[return: MarshalAs(UnmanagedType.U1)]
 	internal unsafe static bool AreDgPositionsNotEqual(StdLibrary.DgPointer *h, StdLibrary.DgPointer *_Right)
 	{
-		return (long)(*(long *)h) != (long)(*(long *)_Right) != false;
+		return *(long *)h != *(long *)_Right;
 	}
 
 	internal unsafe static ulong *ReadDgPointer(StdLibrary.DgPointer *h)
