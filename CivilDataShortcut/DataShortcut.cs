@@ -238,8 +238,7 @@ namespace CivilDataShortcut
             {
                 if (string.IsNullOrEmpty(_referenceODMAID))
                 {
-                    UInt64 refId = (UInt64)ModelId;
-                    _referenceODMAID = WDManager.Dms.GetOdmaidByReferenceId(Project.ODMAID, refId);
+                    _referenceODMAID = WDManager.Dms.GetOdmaidByReferenceId(Project.ODMAID, (UInt64)ModelId);
                 }
 
                 if (string.IsNullOrEmpty(_referenceODMAID))
@@ -338,8 +337,7 @@ namespace CivilDataShortcut
             if (place == -1)
                 return string.Empty;
 
-            string result = source.Remove(place, find.Length).Insert(place, replace);
-            return result;
+            return source.Remove(place, find.Length).Insert(place, replace);
         }
 
         public string ParentAlignmentName
@@ -385,7 +383,7 @@ namespace CivilDataShortcut
         {
             get
             {
-                if (Filename.Contains("dms_deleted."))
+                if (Filename.Contains(DataShortcutProject.Deleted_Prefix))
                 {
                     return true;
                 }

@@ -303,8 +303,8 @@ namespace CivilDataShortcut
             WDManager.WriteLog("DataShortcutProject.OpenByDMSPRJ:" + (PackageFileName ?? "null"));
             var oldDataShortcuts = new Dictionary<Guid, DataShortcut>();
             if (DataShortcuts != null)
-                foreach (var ds in DataShortcuts.Keys)
-                    oldDataShortcuts.Add(ds, DataShortcuts[ds]);
+                foreach (var guid in DataShortcuts.Keys)
+                    oldDataShortcuts.Add(guid, DataShortcuts[guid]);
             DataShortcuts = new Dictionary<Guid, DataShortcut>();
             // With false, the files already in Folder are reread as they are and the package is
             // not touched.
@@ -577,11 +577,9 @@ namespace CivilDataShortcut
             long bufferSize = inputStream.Length < BUFFER_SIZE ? inputStream.Length : BUFFER_SIZE;
             byte[] buffer = new byte[bufferSize];
             int bytesRead = 0;
-            long bytesWritten = 0;
             while ((bytesRead = inputStream.Read(buffer, 0, buffer.Length)) != 0)
             {
                 outputStream.Write(buffer, 0, bytesRead);
-                bytesWritten += bufferSize;
             }
         }
 
@@ -1412,7 +1410,7 @@ namespace CivilDataShortcut
                     var shortcut = new DataShortcut(parentFolder.RootFolderType, this);
                     shortcut.LoadFromShorcutNode(xmlnode);
 
-                    var found = true;
+                    var notFound = true;
                     foreach (DataShortcut dsc in parentFolder.DataShortcuts)
                     {
                         if (dsc.Name == shortcut.Name)
@@ -1422,12 +1420,12 @@ namespace CivilDataShortcut
                             // removal.
                             if (!shortcutsInFolderCache.ContainsKey(dsc.Name)) shortcutsInFolderCache.Add(dsc.Name, dsc);
                             dsc.SaveToShorcutNode(xmlnode);
-                            found = false;
+                            notFound = false;
                             break;
                         }
                     }
 
-                    if (found) nodesToRemove.Add(xmlnode);
+                    if (notFound) nodesToRemove.Add(xmlnode);
                 }
             }
             // Root folders are only updated in place. Stale nodes are removed and missing
