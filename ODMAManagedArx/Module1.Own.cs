@@ -68,36 +68,11 @@ internal partial class Module1
         SheetSetManagerWindow = (IntPtr)hWnd;
     }
 
-    internal unsafe static int QueryInterface(DDEServerEventsListener* pThis, _GUID* iid, void** ppvObject)
-    {
-        return QueryModuleObject(pThis, iid, ppvObject);
-    }
-
-    internal unsafe static int QueryInterface(PreviewProvider* pThis, _GUID* iid, void** ppvObject)
-    {
-        return QueryModuleObject(pThis, iid, ppvObject);
-    }
-
-    internal unsafe static int QueryInterface(CmdActivate* pThis, _GUID* iid, void** ppvObject)
-    {
-        return QueryModuleObject(pThis, iid, ppvObject);
-    }
-
-    internal unsafe static int QueryInterface(SfmCommandHandler* pThis, _GUID* iid, void** ppvObject)
-    {
-        return QueryModuleObject(pThis, iid, ppvObject);
-    }
-
-    internal unsafe static int QueryInterface(CmdActivateReference* pThis, _GUID* iid, void** ppvObject)
-    {
-        return QueryModuleObject(pThis, iid, ppvObject);
-    }
-
     /// <summary>
     /// QueryInterface of the module's COM classes: IUnknown gives the object itself and S_OK,
     /// anything else a null pointer and E_NOINTERFACE.
     /// </summary>
-    private unsafe static int QueryModuleObject(void* pThis, _GUID* iid, void** ppvObject)
+    internal unsafe static int QueryInterface(void* pThis, _GUID* iid, void** ppvObject)
     {
         if (IsIUnknown(iid))
         {

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
-using AcDb;
 
 namespace StdLibrary
 {
@@ -203,20 +202,12 @@ internal partial class Module1
     }
 
     /// <summary>Tidies a vector (first, last, end): frees its block and zeroes the three pointers.</summary>
-    private unsafe static void TidyVector(void* vector)
+    internal unsafe static void Tidy(void* vector)
     {
         long* pointers = (long*)vector;
         free(pointers[0]);
         pointers[0] = pointers[1] = pointers[2] = 0L;
     }
-
-    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot05* v) { TidyVector(v); }
-    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot15* v) { TidyVector(v); }
-    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot04* v) { TidyVector(v); }
-    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot03* v) { TidyVector(v); }
-    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot14* v) { TidyVector(v); }
-    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot01* v) { TidyVector(v); }
-    internal unsafe static void Tidy(StdLibrary.NativeBlock24Slot07* v) { TidyVector(v); }
 
     internal unsafe static void FreeSlot(AcadCore.RqIterator* slot)
     {
@@ -235,17 +226,8 @@ internal partial class Module1
         return dest;
     }
 
-    internal unsafe static void ConstructNode(StdLibrary.FrIterator* al, StdLibrary.NativeBlock16Slot11* node, bool flag, StdLibrary.WValue* value, StdLibrary.NilTag nil)
-    {
-        *(long*)node = *(long*)value;
-    }
-
-    internal unsafe static void ConstructNode(StdLibrary.FbIterator* al, StdLibrary.NativeBlock16Slot09* node, bool flag, AcDbObjectId* value, StdLibrary.NilTag nil)
-    {
-        *(long*)node = *(long*)value;
-    }
-
-    internal unsafe static void ConstructNode(StdLibrary.EzIterator* al, StdLibrary.NativeBlock16Slot07* node, bool flag, AcDbDatabase** value, StdLibrary.NilTag nil)
+    /// <summary>Constructs a node's 64-bit value in place from the value given.</summary>
+    internal unsafe static void ConstructNode(void* al, void* node, bool flag, void* value, StdLibrary.NilTag nil)
     {
         *(long*)node = *(long*)value;
     }
